@@ -20,7 +20,7 @@ namespace OrkutBirthdayScrap
 		/// see each other, so all copies must use the same name. It is created unowned, so the
 		/// first WaitOne takes it.
 		/// </summary>
-		static Mutex mutex = new Mutex(false,"http://birthdayscrap.example");
+		static Mutex mutex = new Mutex(false,"birthdayscrap.example");
 		
 		/// <summary>
 		/// The main entry point for the application.
@@ -53,7 +53,7 @@ namespace OrkutBirthdayScrap
 			try
 			{
 			    //Creating an input filename stream to which I am using a reader
-			    String inputfilename = Environment.CurrentDirectory+@"\UserInputData.xml";
+			    String inputfilename = System.IO.Path.Combine(Environment.CurrentDirectory, "UserInputData.xml");
                 XmlTextReader reader = new XmlTextReader(inputfilename);
                 // With no resolver, DTDs and external entities in the input file are not fetched.
                 reader.XmlResolver = null;
