@@ -77,7 +77,8 @@ namespace OrkutBirthdayScrap
 			{
 			    ie.Close();
 			    Console.WriteLine("Some problem has occured.Please Run this application once again");
-			    
+			    mutex.ReleaseMutex();
+			    return;
 			}
 			
              
@@ -238,10 +239,9 @@ namespace OrkutBirthdayScrap
 			    
 			}
 			
-			// Kill ends the process at this point. The mutex is released by the operating system
-			// when the process ends, not by the next line.
-			Process.GetCurrentProcess().Kill();
+			// The mutex is released before Kill ends the process, so a copy waiting on it takes it.
 			mutex.ReleaseMutex();
+			Process.GetCurrentProcess().Kill();
             }
 		}
 	}

@@ -35,9 +35,10 @@ namespace OrkutBirthdayScrap.Tests
 
 		/// <summary>
 		/// Starts the site with every friend's birthday far off unless settings say otherwise, runs the
-		/// program in a new folder holding input (none when null), and returns what each printed.
+		/// program in a new folder holding input (none when null), and returns what each printed. With
+		/// twice, a second copy starts once the first has signed in, and prints first.
 		/// </summary>
-		static (string Program, string Site) Run(string input, string settings = "")
+		static (string Program, string Site) Run(string input, string settings = "", bool twice = false)
 		{
 			var folder = Directory.CreateTempSubdirectory().FullName;
 			if (input != null)
@@ -55,7 +56,12 @@ namespace OrkutBirthdayScrap.Tests
 				Thread.Sleep(100);
 			}
 			using var program = Start("OrkutBirthdayScrap.dll", folder, "");
-			var output = program.StandardOutput.ReadToEnd();
+			for (int i = 0; i < 600 && twice && !site().Contains("signed in"); i++)
+			{
+				Thread.Sleep(100);
+			}
+			var output = (twice ? Start("OrkutBirthdayScrap.dll", folder, "").StandardOutput.ReadToEnd() : "")
+				+ program.StandardOutput.ReadToEnd();
 			program.WaitForExit();
 			siteProcess.Kill();
 			siteProcess.WaitForExit();
@@ -106,6 +112,7 @@ namespace OrkutBirthdayScrap.Tests
 		{
 			var (program, _) = Run(null);
 			Assert.Contains("Some problem has occured.Please Run this application once again", program);
+			Assert.Equal(program.IndexOf("Some problem"), program.LastIndexOf("Some problem"));
 		}
 
 		[Fact]
@@ -115,6 +122,9 @@ namespace OrkutBirthdayScrap.Tests
 			var (program, _) = Run(Input("right"));
 			mutex.ReleaseMutex();
 			Assert.Contains("Another instance of the app is running. Bye!", program);
+			// A copy waiting while the first ends takes the mutex and runs in turn.
+			var (_, site) = Run(Input("right"), "", true);
+			Assert.NotEqual(site.IndexOf("signed in"), site.LastIndexOf("signed in"));
 		}
 	}
 }
