@@ -51,14 +51,18 @@ namespace OrkutBirthdayScrap.Tests
 				+ $"--Friends:0:Birthday={FarOff} --Friends:1:Birthday={FarOff} --Friends:2:Birthday={FarOff} " + settings);
 			siteProcess.OutputDataReceived += (sender, e) => { lock (printed) printed.AppendLine(e.Data); };
 			siteProcess.BeginOutputReadLine();
-			for (int i = 0; i < 600 && !site().Contains("Application started"); i++)
+			void WaitFor(string text)
 			{
-				Thread.Sleep(100);
+				for (int i = 0; i < 600 && !site().Contains(text); i++)
+				{
+					Thread.Sleep(100);
+				}
 			}
+			WaitFor("Application started");
 			using var program = Start("OrkutBirthdayScrap.dll", folder, "");
-			for (int i = 0; i < 600 && twice && !site().Contains("signed in"); i++)
+			if (twice)
 			{
-				Thread.Sleep(100);
+				WaitFor("signed in");
 			}
 			var output = (twice ? Start("OrkutBirthdayScrap.dll", folder, "").StandardOutput.ReadToEnd() : "")
 				+ program.StandardOutput.ReadToEnd();
