@@ -111,10 +111,10 @@ namespace OrkutBirthdayScrap
 			 * so if we don't check for the presence of the "leave a scrap" link then an error will occur , so to ensure error free execution we will use this checking link
 			 * 
 			*/
-			String key = "boxgrid";
-			String s1 = "leave a scrap";
+			String gridclass = "boxgrid";
+			String scraplinktext = "leave a scrap";
 			int j;
-			Div d11;
+			Div friendbox;
 			try
 			{
 				//Entering the username stored in array
@@ -144,23 +144,23 @@ namespace OrkutBirthdayScrap
 				     // Entries are read at child indexes 0, 3, 6 and so on, three divs apart. The
 				     // loop stops at the first index where no div exists.
 				     j = 0;
-				     d11 = ie.Frame("orkutFrame").Div("mbox").Table(Find.ByIndex(2)).Div(Find.ByClass(key)).Div(Find.ByIndex(j));
+				     friendbox = ie.Frame("orkutFrame").Div("mbox").Table(Find.ByIndex(2)).Div(Find.ByClass(gridclass)).Div(Find.ByIndex(j));
 
 				//Looping through on each friends who have a birthday on this week on orkut                
-				while(d11.Exists)
+				while(friendbox.Exists)
 				{
 				    //Check whether the friend has scrap option on                    
-				    if(d11.Div(Find.ByIndex(1)).Link(Find.ByIndex(1)).Exists)
+				    if(friendbox.Div(Find.ByIndex(1)).Link(Find.ByIndex(1)).Exists)
 	                {
 	                    
 				        //Check whether the friend has turned on the scrap privacy of his profile pic
-	                    Assert.IsTrue(d11.Div(Find.ByIndex(1)).Exists);
+	                    Assert.IsTrue(friendbox.Div(Find.ByIndex(1)).Exists);
 	                    
 	                    //Double confirm whether this user exists whose link has the text "leave a scrap"
-	                    Assert.AreEqual(s1,d11.Div(Find.ByIndex(1)).Link(Find.ByIndex(1)).Text);
+	                    Assert.AreEqual(scraplinktext,friendbox.Div(Find.ByIndex(1)).Link(Find.ByIndex(1)).Text);
 	                    
 	                    //Click to go into the scrappage page
-				        d11.Div(Find.ByIndex(1)).Link(Find.ByIndex(1)).Click();
+				        friendbox.Div(Find.ByIndex(1)).Link(Find.ByIndex(1)).Click();
 				        
 				        //Wait for the loading of the page to complete
 				        ie.WaitForComplete(); 
@@ -188,7 +188,7 @@ namespace OrkutBirthdayScrap
                 j = j+3;
                 // Queried again from the frame because the page was reloaded after going back
                 // Home.
-                d11 = ie.Frame("orkutFrame").Div("mbox").Table(Find.ByIndex(2)).Div(Find.ByClass(key)).Div(Find.ByIndex(j));
+                friendbox = ie.Frame("orkutFrame").Div("mbox").Table(Find.ByIndex(2)).Div(Find.ByClass(gridclass)).Div(Find.ByIndex(j));
                }
 				    }
 				    
