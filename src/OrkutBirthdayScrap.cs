@@ -137,8 +137,7 @@ namespace OrkutBirthdayScrap
 				{
                 
 				//Check whether there is any birthday this week on Orkut
-				Boolean t = ie.Frame("orkutFrame").Div("mbox").Table(Find.ByIndex(2)).Exists;
-				if(t ==true)
+				if(ie.Frame("orkutFrame").Div("mbox").Table(Find.ByIndex(2)).Exists)
 				    {
 				    
 				     // Entries are read at child indexes 0, 3, 6 and so on, three divs apart. The
