@@ -8,7 +8,7 @@ using Xunit;
 namespace OrkutBirthdayScrap.Tests
 {
 	/// <summary>
-	/// Runs the built program as its own process against the stand-in site, one job a test. One
+	/// Runs the built program as its own process against the stand-in site, one behaviour a test. One
 	/// class, so that the tests run one at a time: the site's ports and the program's mutex are one each.
 	/// </summary>
 	public class OrkutBirthdayScrapTests
